@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using FistVR;
+using UnityEngine;
+using Xunit;
+
+// The engine's scene is shared, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>The host's part: a fresh scene per test, items assembled inactive and then activated, frames stepped.</summary>
+public abstract class SceneTest
+{
+    protected SceneTest()
+    {
+        Engine.Reset();
+        GM.CurrentSceneSettings = new FVRSceneSettings();
+        GM.CurrentMovementManager = new FVRMovementManager();
+        GM.Options = new GameOptions();
+        OtherLoader.OtherLoader.DirectLoads.Clear();
+    }
+
+    protected static GameObject Item(string name = "item")
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    protected static GameObject Child(GameObject parent, string name = "part", float z = 0f)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.transform.localPosition = new Vector3(0f, 0f, z);
+        return go;
+    }
+
+    protected static Transform Point(GameObject parent, float z) => Child(parent, "point", z).transform;
+
+    protected static FVRViveHand Hand(string name = "hand")
+    {
+        FVRViveHand hand = new GameObject(name).AddComponent<FVRViveHand>();
+        hand.PalmTransform = hand.transform;
+        return hand;
+    }
+
+    protected static void Frames(int count, float dt = 0.02f)
+    {
+        for (int i = 0; i < count; i++) Engine.Step(dt);
+    }
+
+    /// <summary>What the code wrote to the console while the action ran.</summary>
+    protected static string Console(Action action)
+    {
+        TextWriter old = System.Console.Out;
+        StringWriter log = new StringWriter();
+        System.Console.SetOut(log);
+        try { action(); }
+        finally { System.Console.SetOut(old); }
+        return log.ToString();
+    }
+}
