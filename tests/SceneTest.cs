@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using FistVR;
 using UnityEngine;
 using Xunit;
@@ -42,6 +43,19 @@ public abstract class SceneTest
         hand.PalmTransform = hand.transform;
         return hand;
     }
+
+    protected static FVRFireArmMagazine Mag(int rounds, FireArmMagazineType type = FireArmMagazineType.mNone)
+    {
+        FVRFireArmMagazine mag = new GameObject("mag").AddComponent<FVRFireArmMagazine>();
+        mag.m_numRounds = rounds;
+        mag.MagazineType = type;
+        return mag;
+    }
+
+    /// <summary>A private field of the game's type, read or written as the scripts do by reflection.</summary>
+    protected static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+    protected static void SetField(object o, string name, object value) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
 
     protected static void Frames(int count, float dt = 0.02f)
     {

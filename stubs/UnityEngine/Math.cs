@@ -121,10 +121,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Into 0..360; noise below float precision at 360 reads 0.</summary>
         private static float Wrap(float degrees)
         {
-            degrees %= 360f;
-            return degrees < 0f ? degrees + 360f : degrees + 0f;
+            float wrapped = (float)((degrees % 360.0 + 360.0) % 360.0);
+            return wrapped >= 360f ? 0f : wrapped;
         }
 
         public static Quaternion Inverse(Quaternion q)
