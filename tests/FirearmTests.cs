@@ -92,11 +92,13 @@ public class FirearmTests : SceneTest
     public void WithoutAChamberTheGunFiresStraightFromTheMagUntilEmpty()
     {
         SimpleFirearm gun = Simple(false, Mode.Single);
+        gun.DisableCaseEjections = true;
         FVRFireArmMagazine mag = Loaded(1);
         gun.LoadMag(mag);
         Assert.True(gun.Fire());
         Assert.Equal(0, mag.m_numRounds);
         Assert.Single(Clones("Projectile"));
+        Assert.Empty(Clones("Round"));
         Assert.False(gun.Fire());
     }
 

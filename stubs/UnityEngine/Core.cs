@@ -79,7 +79,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public bool activeSelf { get; internal set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -118,9 +117,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
 
         /// <summary>Calls the named message on every behaviour of this object, as the engine does for physics events.</summary>
         public void SendMessage(string methodName, object value)
@@ -166,8 +162,6 @@ namespace UnityEngine
             }
             foreach (Transform child in t) Collect(child, includeInactive, found);
         }
-
-        public void SendMessage(string methodName, object value) => gameObject.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -200,7 +194,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent { get => m_parent; set => SetParent(value, true); }
+        public Transform parent => m_parent;
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
         public float x, y, z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0f) { }
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
@@ -76,8 +75,6 @@ namespace UnityEngine
             float d = from.magnitude * to.magnitude;
             return d < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp((from.x * to.x + from.y * to.y) / d, -1f, 1f)) * Mathf.Rad2Deg;
         }
-
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Quaternion
@@ -163,8 +160,6 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        public override string ToString() => eulerAngles.ToString();
     }
 
     public struct Color
