@@ -172,6 +172,14 @@ public class BoltTests : SceneTest
         return gun;
     }
 
+    /// <summary>The hand turns the gun to a yaw of 60; the gun's yaw after the next frame.</summary>
+    private static float YawAfterTurning(ClosedBoltWeapon gun)
+    {
+        gun.transform.rotation = Quaternion.Euler(0f, 60f, 0f);
+        Frames(1);
+        return gun.transform.rotation.eulerAngles.y;
+    }
+
     [Fact]
     public void QuickboltingMovesTheHandToTheBoltAndBackWhileTheGunHoldsItsAim()
     {
@@ -185,10 +193,8 @@ public class BoltTests : SceneTest
         Assert.Same(gunHand, gun.Bolt.m_hand);
         Assert.Same(gun.Bolt, gunHand.CurrentInteractable);
 
-        gun.transform.rotation = Quaternion.Euler(0f, 60f, 0f);
         gun.Bolt.CurPos = ClosedBolt.BoltPos.Rear;
-        Frames(1);
-        Assert.Equal(30f, gun.transform.rotation.eulerAngles.y, 3);
+        Assert.Equal(30f, YawAfterTurning(gun), 3);
         gun.Bolt.CurPos = ClosedBolt.BoltPos.Forward;
         Frames(1);
         Assert.Same(gunHand, gun.m_hand);
@@ -196,13 +202,9 @@ public class BoltTests : SceneTest
         Assert.Null(gun.Bolt.m_hand);
         Assert.True(gun.m_hasTriggeredUpSinceBegin);
 
-        gun.transform.rotation = Quaternion.Euler(0f, 60f, 0f);
-        Frames(1);
-        Assert.InRange(gun.transform.rotation.eulerAngles.y, 30.01f, 45f);
+        Assert.InRange(YawAfterTurning(gun), 30.01f, 45f);
         Frames(15);
-        gun.transform.rotation = Quaternion.Euler(0f, 60f, 0f);
-        Frames(1);
-        Assert.Equal(60f, gun.transform.rotation.eulerAngles.y, 3);
+        Assert.Equal(60f, YawAfterTurning(gun), 3);
     }
 
     [Fact]
@@ -221,9 +223,7 @@ public class BoltTests : SceneTest
 
         gun.Bolt.EndInteraction(gunHand);
         Frames(1);
-        gun.transform.rotation = Quaternion.Euler(0f, 60f, 0f);
-        Frames(1);
-        Assert.Equal(60f, gun.transform.rotation.eulerAngles.y, 3);
+        Assert.Equal(60f, YawAfterTurning(gun), 3);
     }
 
     [Fact]
