@@ -262,9 +262,6 @@ public class SimpleFirearm : FVRFireArm
                 SetAnimatedComponent(FireSelectorSwitch, mode.SelectorPosition, FireSelector_InterpStyle, FireSelector_Axis);
             }
         }
-        // Runs even with a single mode and refills the burst count regardless of the trigger check
-        // above.
-        ResetCamBurst();
     }
 
     private void ResetCamBurst()

@@ -125,6 +125,24 @@ public class FirearmTests : SceneTest
         gun.FireSelector_Modes = gun.FireSelector_Modes.Take(1).ToArray();
         gun.FireSelectorSwitch.localEulerAngles = new Vector3(10f, 0f, 0f);
         Assert.Equal(10f, Click(), 3);
+
+        // Switching back to Burst mid-pull adds no shots until the trigger resets.
+        gun = Simple(true, Mode.Burst, Mode.Single);
+        gun.LoadMag(Loaded(8));
+        hand = Held(gun);
+        hand.IsInStreamlinedMode = streamlined;
+        hand.Input.TouchpadAxes = Vector2.left;
+        hand.Input.TriggerFloat = 1f;
+        Frames(5);
+        Click();
+        Click();
+        Frames(5);
+        Assert.Equal(2, Clones("Projectile").Length);
+        hand.Input.TriggerFloat = 0.3f;
+        Frames(1);
+        hand.Input.TriggerFloat = 1f;
+        Frames(5);
+        Assert.Equal(4, Clones("Projectile").Length);
     }
 
     [Theory]

@@ -283,8 +283,13 @@ namespace FistVR
 
     public class FVRFireArmAttachment : FVRPhysicalObject
     {
-        /// <summary>The physical object the attachment is mounted on: the nearest one above it.</summary>
-        public FVRPhysicalObject GetRootObject() => transform.parent == null ? null : transform.parent.GetComponentInParent<FVRPhysicalObject>();
+        /// <summary>The root object the attachment is mounted on: the nearest physical object above it,
+        /// or, when that is an attachment, the root object that one is mounted on.</summary>
+        public FVRPhysicalObject GetRootObject()
+        {
+            FVRPhysicalObject mount = transform.parent == null ? null : transform.parent.GetComponentInParent<FVRPhysicalObject>();
+            return mount is FVRFireArmAttachment attachment ? attachment.GetRootObject() : mount;
+        }
     }
 
     public class LaserLightAttachment : FVRFireArmAttachment
