@@ -11,6 +11,7 @@ public class BoltReleaseChargingHandle : MonoBehaviour
     public ClosedBoltWeapon Weapon;
     public ClosedBoltHandle Handle;
     private bool m_wasLocked;
+    private float m_speedForward;
 
     public float LaunchSpeed = 5f;
 
@@ -29,6 +30,7 @@ public class BoltReleaseChargingHandle : MonoBehaviour
         // Seeded from the current state so a bolt that starts unlocked does not count as a release
         // on the first frame.
         m_wasLocked = Weapon.Bolt.IsBoltLocked();
+        m_speedForward = Handle.Speed_Forward;
     }
 
     private void Update()
@@ -46,12 +48,13 @@ public class BoltReleaseChargingHandle : MonoBehaviour
             }
         }
 
-        // Clamp speed to zero once it has reached forward position
+        // Put the handle's own speed back once it has reached forward position
         if (Handle.CurPos == ClosedBoltHandle.HandlePos.Forward && Handle.Speed_Forward > 0f)
         {
-            // Speed_Forward set by this script is cleared once the handle is forward, so the check
-            // below can tell an idle handle from one already moving.
-            Handle.Speed_Forward = 0f;
+            // Speed_Forward set by this script goes back to the handle's own value once the handle
+            // is forward; for a handle of speed zero, the check below can tell an idle handle from
+            // one already moving.
+            Handle.Speed_Forward = m_speedForward;
         }
 
         // If the handle was left at the rear and released, send it forward again

@@ -77,15 +77,18 @@ public class QBScaler : MonoBehaviour
 
     private void RestoreState()
     {
-        if (currentPhysObj == null) return;
+        if (!isScaled) return;
 
         if (enableDebugging)
         {
             Debug.Log($"[QBScaler] Firearm removed. Restoring native scale and joint positions.");
         }
 
-        // 1. Restore the root
-        currentPhysObj.transform.localScale = originalScale;
+        // 1. Restore the root, unless it was destroyed while in the slot
+        if (currentPhysObj != null)
+        {
+            currentPhysObj.transform.localScale = originalScale;
+        }
 
         // 2. Restore child joints
         foreach (KeyValuePair<Rigidbody, bool> kvp in trackedKinematics)
@@ -94,7 +97,7 @@ public class QBScaler : MonoBehaviour
             bool isOriginallyKinematic = kvp.Value;
 
             // Verification to ensure the object still exists
-            if (rb != null && rb.transform.IsChildOf(currentPhysObj.transform))
+            if (rb != null && currentPhysObj != null && rb.transform.IsChildOf(currentPhysObj.transform))
             {
                 // Restore Position and Rotation
                 if (originalLocalPositions.TryGetValue(rb, out Vector3 origPos))

@@ -57,7 +57,10 @@ public class RPMCalculator : MonoBehaviour
         if (!SimulateRearward(m_speedRearward, out rearwardTime)) return;
 
         float forwardTime;
-        if (!SimulateForward(m_speedForward, m_springStiffness, out forwardTime)) return;
+        if (!SimulateForward(m_speedForward, m_springStiffness, out forwardTime))
+        {
+            Debug.LogError("[RPMCalculator] Hit max steps on forward stroke."); return;
+        }
 
         float cycleTime = rearwardTime + forwardTime;
 
@@ -136,7 +139,7 @@ public class RPMCalculator : MonoBehaviour
         }
 
         // Bisection over 0.001..10000; 64 halvings shrink the interval far below float precision,
-        // so the result is the limit of the bracket.
+        // so the result is the limit of the bracket, checked below to reach the target.
         float low = 0.001f;
         float high = 10000f;
 
@@ -158,6 +161,11 @@ public class RPMCalculator : MonoBehaviour
                 high = mid;
             }
         }
+
+        // High only ever holds a stiffness fast enough, or the bracket's top when none was found.
+        float highTime;
+        SimulateForward(speedForward, high, out highTime);
+        if (highTime > targetForwardTime) return false;
 
         result = (low + high) * 0.5f;
         return true;

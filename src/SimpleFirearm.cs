@@ -164,7 +164,7 @@ public class SimpleFirearm : FVRFireArm
             {
                 ToggleFireSelector();
             }
-            if (hand.Input.AXButtonDown && MagazineReleaseButton != null)
+            if (hand.Input.AXButtonDown)
             {
                 ReleaseMag();
             }
@@ -188,7 +188,7 @@ public class SimpleFirearm : FVRFireArm
                     {
                         ToggleFireSelector();
                     }
-                    else if (Vector2.Angle(touchAxes, Vector2.down) <= 45f && MagazineReleaseButton != null)
+                    else if (Vector2.Angle(touchAxes, Vector2.down) <= 45f)
                     {
                         ReleaseMag();
                     }

@@ -63,6 +63,16 @@ public class BoltTests : SceneTest
         release.HandleReturnsManually = false;
         Frames(1);
         Assert.Equal(7f, handle.Speed_Forward);
+
+        // A handle with a forward speed of its own keeps it once forward, so it still returns
+        // from mid-travel.
+        handle.CurPos = ClosedBoltHandle.HandlePos.Forward;
+        handle.Speed_Forward = 3f;
+        release.enabled = false;
+        release = go.AddComponent<BoltReleaseChargingHandle>();
+        (release.Weapon, release.Handle) = (gun, handle);
+        Frames(1);
+        Assert.Equal(3f, handle.Speed_Forward);
     }
 
     [Theory]
@@ -329,6 +339,13 @@ public class BoltTests : SceneTest
         calculator.ClosedBolt = null;
         Assert.Contains("No component assigned", Console(calculator.Calculate));
         Assert.Equal(0f, calculator.Result_RPM);
+
+        // A spring too weak to bring the bolt home within MaxSimSteps is an error too.
+        calculator.ClosedBolt = go.transform.GetComponentsInChildren<ClosedBolt>()[0];
+        calculator.ClosedBolt.Speed_Rearward = -2f;
+        calculator.ClosedBolt.SpringStiffness = 1e-5f;
+        Assert.Contains("Hit max steps on forward stroke", Console(calculator.Calculate));
+        Assert.Equal(0f, calculator.Result_RPM);
     }
 
     [Fact]
@@ -346,6 +363,13 @@ public class BoltTests : SceneTest
 
         float stiffness = calculator.Reverse_Result_SpringStiffness;
         calculator.Reverse_DesiredRPM = 6000f;
+        Assert.Contains("Could not solve SpringStiffness", Console(calculator.ReverseCalculate));
+        Assert.Equal(stiffness, calculator.Reverse_Result_SpringStiffness);
+
+        // A 3 ms forward stroke at speed 100 beats the 1 ms ideal, but needs a stiffness above the
+        // bisection's bracket.
+        calculator.Reverse_DesiredSpeedForward = 100f;
+        calculator.Reverse_DesiredRPM = 60f * 0.65f / 0.003f;
         Assert.Contains("Could not solve SpringStiffness", Console(calculator.ReverseCalculate));
         Assert.Equal(stiffness, calculator.Reverse_Result_SpringStiffness);
     }

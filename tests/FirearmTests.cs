@@ -164,6 +164,13 @@ public class FirearmTests : SceneTest
         hand.Input.AXButtonPressed = hand.Input.TouchpadPressed = false;
         Frames(2);
         Assert.Equal(0f, gun.MagazineReleaseButton.localPosition.z);
+
+        // The button's model is optional: a gun without one still releases its mag.
+        gun.MagazineReleaseButton = null;
+        gun.LoadMag(Loaded(3));
+        hand.Input.AXButtonDown = hand.Input.TouchpadDown = true;
+        Frames(1);
+        Assert.Null(gun.Magazine);
     }
 
     [Fact]
