@@ -23,7 +23,7 @@ public class FoldedSafety : MonoBehaviour
     [Tooltip("The folding stock or receiver part.")]
     public MovableObjectPart FoldingPart;
 
-    private FieldInfo _triggerFloatFields;
+    private FieldInfo _triggerFloatField;
     private FieldInfo _isSeerEngagedField;
     private FieldInfo _hasTriggerCycledField;
 
@@ -62,7 +62,7 @@ public class FoldedSafety : MonoBehaviour
     private void Start()
     {
         // Cache all private variables via native reflection across runtime setup
-        _triggerFloatFields = GetPrivateField("m_triggerFloat");
+        _triggerFloatField = GetPrivateField("m_triggerFloat");
         _isSeerEngagedField = GetPrivateField("m_isSeerEngaged");
         _hasTriggerCycledField = GetPrivateField("m_hasTriggerCycled");
 
@@ -70,7 +70,7 @@ public class FoldedSafety : MonoBehaviour
         // the first.
         bool reflectionFailed = false;
 
-        if (_triggerFloatFields == null)
+        if (_triggerFloatField == null)
         {
             Debug.LogError("FoldedSafety: Failed to locate 'm_triggerFloat' in your game DLLs.");
             reflectionFailed = true;
@@ -122,7 +122,7 @@ public class FoldedSafety : MonoBehaviour
 
     private void Update()
     {
-        if (FoldingPart == null || Gun == null || _triggerFloatFields == null) return;
+        if (FoldingPart == null || Gun == null || _triggerFloatField == null) return;
 
         // Until the part is grabbed or leaves Open, the gun counts as unfolded even if
         // IsSafeWhenOpen is set, so a part spawned Open does not start the gun on safe.
@@ -153,7 +153,7 @@ public class FoldedSafety : MonoBehaviour
             }
 
             // Manually force the weapon state values at zero so the receiver can't shake or release
-            _triggerFloatFields.SetValue(Gun, 0.0f);
+            _triggerFloatField.SetValue(Gun, 0.0f);
             _hasTriggerCycledField.SetValue(Gun, false);
             _isSeerEngagedField.SetValue(Gun, true);
 

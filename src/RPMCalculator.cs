@@ -199,15 +199,15 @@ public class RPMCalculator : MonoBehaviour
     {
         forwardTime = 0f;
         float z = m_zRear;
-        float sessionSpeed = 0f;
+        float currentSpeed = 0f;
         int steps = 0;
 
         while (z < m_zForward && steps < MaxSimSteps)
         {
             // Stiffness acts as acceleration toward the speed cap: 0.0005 s times stiffness 1000
             // adds 0.5 speed per step.
-            sessionSpeed = Mathf.MoveTowards(sessionSpeed, speedForward, SimStepSize * springStiffness);
-            z += sessionSpeed * SimStepSize;
+            currentSpeed = Mathf.MoveTowards(currentSpeed, speedForward, SimStepSize * springStiffness);
+            z += currentSpeed * SimStepSize;
             z = Mathf.Min(z, m_zForward);
             forwardTime += SimStepSize;
             steps++;

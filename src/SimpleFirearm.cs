@@ -288,10 +288,10 @@ public class SimpleFirearm : FVRFireArm
             GameObject roundGO = Magazine.RemoveRound(false);
             if (roundGO != null)
             {
-                FVRFireArmRound component = roundGO.GetComponent<FVRFireArmRound>();
-                if (component != null)
+                FVRFireArmRound round = roundGO.GetComponent<FVRFireArmRound>();
+                if (round != null)
                 {
-                    Chamber.SetRound(component, false);
+                    Chamber.SetRound(round, false);
                     Chamber.PlayChamberingAudio();
                 }
             }
@@ -416,13 +416,13 @@ public class SimpleFirearm : FVRFireArm
         // Animate Magazine Release Button
         if (HasMagReleaseButton && MagazineReleaseButton != null)
         {
-            float handleScalar = m_isMagReleaseHeld ? 1f : 0f;
-            Vector3 vector = Vector3.Lerp(MagReleaseUnpressed, MagReleasePressed, handleScalar);
+            float pressedAmount = m_isMagReleaseHeld ? 1f : 0f;
+            Vector3 buttonPose = Vector3.Lerp(MagReleaseUnpressed, MagReleasePressed, pressedAmount);
             // The button is re-posed only when its pressed state changes.
             if (m_wasMagReleaseHeldDown != m_isMagReleaseHeld)
             {
                 m_wasMagReleaseHeldDown = m_isMagReleaseHeld;
-                SetAnimatedComponent(MagazineReleaseButton, vector, MagReleaseInterp);
+                SetAnimatedComponent(MagazineReleaseButton, buttonPose, MagReleaseInterp);
             }
         }
     }
