@@ -110,7 +110,7 @@ public class ClosedBoltQBFixed : MonoBehaviour
                             // from centre and within 45 degrees of +X.
                             bool isBackward = touchpadAxes.magnitude > 0.1f && Vector2.Angle(touchpadAxes, Vector2.right) <= 45f;
 
-                            if (gunHand.Input.TouchpadDown && isBackward != false)
+                            if (gunHand.Input.TouchpadDown && isBackward)
                             {
                                 shouldTrigger = true;
                             }

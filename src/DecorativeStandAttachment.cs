@@ -34,8 +34,7 @@ public class DecorativeStandAttachment : MonoBehaviour
         _originalCenterOfMass = _gunRigidbody.centerOfMass;
 
         // centerOfMass is in the rigidbody's local space, hence the conversion.
-        Vector3 localBalanceSpace = _gunRigidbody.transform.InverseTransformPoint(BalancePoint.position);
-        _gunRigidbody.centerOfMass = localBalanceSpace;
+        _gunRigidbody.centerOfMass = _gunRigidbody.transform.InverseTransformPoint(BalancePoint.position);
     }
 
     public void OnDisable()

@@ -49,10 +49,9 @@ public class PartRecoilImpulse : MonoBehaviour
 
 	private void Awake()
 	{
-		FVRSceneSettings.ShotFired shotHandler = OnShotFired;
 		// The event is scene-wide, so every fired gun calls this handler; OnShotFired filters by
 		// firearm.
-		GM.CurrentSceneSettings.ShotFiredEvent += shotHandler;
+		GM.CurrentSceneSettings.ShotFiredEvent += OnShotFired;
 	}
 
 	private void OnDestroy()

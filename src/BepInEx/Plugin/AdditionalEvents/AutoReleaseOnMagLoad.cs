@@ -24,7 +24,7 @@ namespace BepInEx.Plugin.AdditionalEvents
 
             if (weapon is Handgun)
             {
-                handgun = (weapon as Handgun);
+                handgun = weapon as Handgun;
             }
             else
             {
